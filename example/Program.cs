@@ -1,0 +1,77 @@
+using System;
+using System.IO;
+using System.Text;
+using Database;
+using ni.db;
+
+/// <summary>
+/// Plays the engine's and the rest of the program's part: makes the objects, runs the jobs and
+/// prints what they do.
+/// </summary>
+static class Example
+{
+    static void Main()
+    {
+        Store();
+    }
+
+    static Table OpenTable(Behaviours.Y database)
+    {
+        Table table = new Table(database, new B.p("Workers", DatabaseMode.ReadWrite, true));
+        table.AddColumn(new B.sy("Id", ColumnType.Int));
+        table.AddColumn(new B.sy("Name", ColumnType.String));
+        table.AddColumn(new B.sy("Level", ColumnType.Int));
+        table.AddColumn(new B.sy("Pay", ColumnType.Double));
+        table.AddColumn(new B.sy("Hired", ColumnType.DateTime));
+        table.AddColumn(new Behaviours.u("Photo", table));
+        table.AddIndex("Name", new B.Index(table.GetColumn("Name")));
+        table.AddCompoundIndex("Level#Pay", new B.Index(table.GetColumn("Level"), table.GetColumn("Pay")));
+        return table;
+    }
+
+    static void Print(string title, B.f result)
+    {
+        Console.WriteLine(title + ": " + result.Count);
+        for (int i = 0; i < result.Count; i++)
+        {
+            B.G record = result.A(i);
+            Console.WriteLine("  " + record.B("Id") + " " + record.a("Name") + " level " + record.B("Level") + " pay " + record.C("Pay") + " hired " + record.c("Hired").ToString("yyyy-MM-dd") + " photo " + new StreamReader(record.b("Photo")).ReadToEnd());
+        }
+        result.Dispose();
+    }
+
+    static void Store()
+    {
+        string folder = Path.Combine(Path.GetTempPath(), "example-db");
+        Directory.CreateDirectory(folder);
+        File.Delete(B.P.A(folder, "Game", "Workers"));
+        Behaviours.Y database = new Behaviours.Y(folder, "Game", 1, 16);
+        Table table = OpenTable(database);
+        string[] names = { "Ann", "Bob", "Cid", "Dee" };
+        for (int i = 0; i < names.Length; i++)
+        {
+            table.ClearColumns();
+            table.SetValue("Name", names[i]);
+            table.SetValue("Level", i % 2 + 1);
+            table.SetValue("Pay", 10.5 * (i + 1));
+            table.SetValue("Hired", new DateTime(2026, 1, i + 1));
+            table.SetValue("Photo", new MemoryStream(Encoding.UTF8.GetBytes("photo of " + names[i])));
+            table.Commit();
+        }
+        table.PrintTable();
+        Print("Select Name = Bob", table.Select("Name", "Bob", SortOrder.Asc, Restriction.Equal));
+        Print("Find Level 2 and Pay 42", table.Find("Level", 2, "Pay", 42.0));
+        Print("FindCompound Level 1, Pay 0..40", table.FindCompound("Level", 1, "Pay", 0.0, 40.0));
+        Record bob = (Record)table.FindFirst("Name", "Bob");
+        bob.SetField("Level", 3);
+        bob.CommitChanges();
+        Print("Bob updated to level 3", table.Select("Name", "Bob", SortOrder.Asc, Restriction.Equal));
+        ((Record)table.FindFirst("Name", "Cid")).Flush();
+        Print("Cid deleted, ordered by Name", table.SelectOrdered("Name", SortOrder.Asc));
+        table.Shutdown();
+        table = OpenTable(database);
+        table.RebuildIndexes();
+        Print("Opened again, ordered by Name", table.SelectOrdered("Name", SortOrder.Asc));
+        table.Shutdown();
+    }
+}
