@@ -13,6 +13,7 @@ static class Example
     static void Main()
     {
         Store();
+        Lists();
     }
 
     static Table OpenTable(Behaviours.Y database)
@@ -73,5 +74,42 @@ static class Example
         table.RebuildIndexes();
         Print("Opened again, ordered by Name", table.SelectOrdered("Name", SortOrder.Asc));
         table.Shutdown();
+    }
+
+    static void Print(tq list)
+    {
+        Console.WriteLine("  " + list.Describe() + ": " + string.Join(",", list.F()));
+    }
+
+    static void Lists()
+    {
+        tf store = tf.B();
+        int person = 1;
+        int building = 2;
+        int employs = store.NewLinkType("employs", true);
+        int knows = store.NewLinkType("knows", false);
+        tl ann = store.NewResource(person);
+        tl bob = store.NewResource(person);
+        tl cid = store.NewResource(person);
+        tl farm = store.NewResource(building);
+        store.AddLink(ann, knows, bob);
+        store.AddLink(farm, knows, ann);
+        store.AddLink(farm, employs, ann);
+        tq[] lists =
+        {
+            new Resources.LinkedResourceList2(ann, -1, knows, true, false, store.LinkedIds(ann, knows, false)),
+            new Resources.LinkedResourceList2(ann, person, knows, true, false, store.LinkedIds(ann, knows, false)),
+            new Resources.LinkedResourceList2(ann, -1, employs, true, false, store.LinkedIds(ann, employs, false)),
+            null,
+        };
+        lists[3] = new Resources.IntersectResourceList2(lists[0], lists[2]);
+        Console.WriteLine("Lists of Ann (" + ann.A() + "), Bob (" + bob.A() + "), Cid (" + cid.A() + "), Farm (" + farm.A() + "):");
+        Array.ForEach(lists, Print);
+        store.AddLink(cid, knows, ann);
+        store.AddLink(cid, employs, ann);
+        store.DeleteLink(ann, knows, bob);
+        Console.WriteLine("After Cid knows and employs Ann, and Ann no longer knows Bob:");
+        Array.ForEach(lists, Print);
+        lists[3].Dispose();
     }
 }

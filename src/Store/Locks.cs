@@ -16,3 +16,29 @@ namespace b
         }
     }
 }
+
+namespace b
+{
+    /// <summary>
+    /// Holds the locks of two objects until disposed.
+    /// </summary>
+    class s : IDisposable
+    {
+        object _x;
+        object _y;
+
+        internal s(object x, object y)
+        {
+            _x = x;
+            _y = y;
+            Monitor.Enter(_x);
+            Monitor.Enter(_y);
+        }
+
+        public void Dispose()
+        {
+            Monitor.Exit(_y);
+            Monitor.Exit(_x);
+        }
+    }
+}
