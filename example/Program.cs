@@ -1,8 +1,14 @@
 using System;
 using System.IO;
 using System.Text;
+using A;
+using Behaviours;
 using Database;
+using Gameplay;
 using ni.db;
+using ni.game.based;
+using ni.serialization;
+using ni.utils.str;
 
 /// <summary>
 /// Plays the engine's and the rest of the program's part: makes the objects, runs the jobs and
@@ -14,6 +20,7 @@ static class Example
     {
         Store();
         Lists();
+        Frames();
     }
 
     static Table OpenTable(Behaviours.Y database)
@@ -111,5 +118,67 @@ static class Example
         Console.WriteLine("After Cid knows and employs Ann, and Ann no longer knows Bob:");
         Array.ForEach(lists, Print);
         lists[3].Dispose();
+    }
+
+    static BaseObject Entity(params GameFeature[] features)
+    {
+        GameObjectContext entity = new GameObjectContext();
+        foreach (GameFeature feature in features)
+        {
+            feature.Reset();
+            entity.addFeature(feature);
+        }
+        return entity.createBaseObject();
+    }
+
+    static void Print(string name, BaseObject baseObject)
+    {
+        UnityEngine.Transform transform = baseObject.transform;
+        Console.WriteLine("  " + name + " at " + transform.localPosition + " turned " + transform.rotation.eulerAngles + " scaled " + transform.localScale);
+    }
+
+    static void Frames()
+    {
+        Directory.SetCurrentDirectory(Path.Combine(Path.GetTempPath(), "example-db"));
+        LevelObject.setLevelObject(new EELevelObject());
+        GameServices.eventRouter.addListener<LayerChangedEvent>(e => Console.WriteLine("  heard: layer " + e.myOldLayer + " -> " + e.myNewLayer));
+        ObjectTransform tree = new ObjectTransform();
+        ObjectTransform hero = new ObjectTransform();
+        BaseObject treeObject = Entity(tree);
+        BaseObject heroObject = Entity(hero);
+        tree.SetSortOrder(3);
+        tree.SetLayer(0);
+        tree.SetIsDecor(true);
+        tree.SetPositionXY(5, 5);
+        Console.WriteLine("Decor objects: " + ((EELevelObject)LevelObject.getLevelObject()).myDecorObjects.Count);
+        for (int frame = 1; frame <= 4; frame++)
+        {
+            if (frame < 4)
+            {
+                hero.SetPositionXY(frame * 10.123f, 50);
+                hero.SetXYAngle(frame * 30);
+                hero.SetScale(1 + frame * 0.5f, 1);
+                hero.SetLayer(frame);
+            }
+            treeObject.Update();
+            heroObject.Update();
+            Console.WriteLine("Frame " + frame + ":");
+            Print("tree", treeObject);
+            Print("hero", heroObject);
+        }
+        Str heroName = Str.create("hero");
+        ObjectTransform.GetTransformData(heroName).ScaleX = 2;
+        JsonSerializer saved = new JsonSerializer();
+        saved.add("name", heroName);
+        hero.serialize(saved);
+        Console.WriteLine("hero saved as " + saved.serialize());
+        ObjectTransform copy = new ObjectTransform();
+        copy.Reset();
+        copy.unSerialize(saved);
+        Console.WriteLine("read back: x " + copy.x + " scaleX " + copy.GetScaleX() + " angle " + copy.GetXYAngle() + " layer " + copy.GetLayer());
+        ObjectTransform.SaveRegistry();
+        ObjectTransform.GetTransformData(heroName).Reset();
+        ObjectTransform.LoadRegistry();
+        Console.WriteLine("registry saved and loaded: hero scaleX " + ObjectTransform.GetTransformData(heroName).ScaleX);
     }
 }

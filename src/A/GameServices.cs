@@ -46,6 +46,8 @@ public static class GameServices
 
 	public static readonly ErrorManager errorManager = new ErrorManager ();
 
+	public static readonly ni.events.EventRouter eventRouter = new ni.events.EventRouter ();
+
 	/// <summary>
 	/// The channel's logger, or null when the channel is off.
 	/// </summary>
