@@ -1,12 +1,15 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using A;
 using Behaviours;
 using Database;
 using Gameplay;
+using ni.ai.b3;
 using ni.db;
 using ni.game.based;
+using ni.game.logic.workqueue;
 using ni.serialization;
 using ni.utils.str;
 
@@ -21,6 +24,8 @@ static class Example
         Store();
         Lists();
         Frames();
+        Workers();
+        Tweens();
     }
 
     static Table OpenTable(Behaviours.Y database)
@@ -180,5 +185,88 @@ static class Example
         ObjectTransform.GetTransformData(heroName).Reset();
         ObjectTransform.LoadRegistry();
         Console.WriteLine("registry saved and loaded: hero scaleX " + ObjectTransform.GetTransformData(heroName).ScaleX);
+    }
+
+    static GameObjectContext Worker(string role, GameObjectContext home, float x)
+    {
+        ObjectTransform transform = new ObjectTransform();
+        ObjectLink link = new ObjectLink();
+        WorkerFeature worker = new WorkerFeature();
+        BaseObject baseObject = Entity(transform, link, worker, new Gameplay.l { myGameObjectDescriptor = new GameObjectDescriptor(Str.create(role)) }, new o());
+        transform.SetPositionXY(x, 10);
+        link.myIsUpdate = true;
+        worker.Initialize();
+        worker.myWorkerBaseFeature = new WorkerBaseFeature { myWorkerBaseEntity = home, myDot = "door" };
+        return baseObject.getEntity();
+    }
+
+    static void Workers()
+    {
+        UnityEngine.Time.time = 1;
+        Str dug = Str.create("dug");
+        Str carried = Str.create("carried");
+        GameObjectContext home = Entity(new ObjectTransform()).getEntity();
+        GameObjectContext[] workers = { Worker("digger", home, 20), Worker("digger", home, 30), Worker("helicopter", home, 40) };
+        string[] names = { "digger 1", "digger 2", "helicopter" };
+        List<Node>[] behaviours = new List<Node>[3];
+        for (int i = 0; i < 3; i++)
+        {
+            behaviours[i] = new List<Node> { new IfThereIsWorkNode(), new GetWorkNode(), new IsWorkResultNode(i < 2 ? dug : carried), new ReturnToBaseNode(), new IfAtPlaceNode(), new ParkAtBaseNode() };
+        }
+        behaviours[2].Insert(0, new ParkAtBaseNode());
+        AddEntityToQueueEvent request = new AddEntityToQueueEvent(Entity(new ObjectTransform()).getEntity());
+        request.addActor(Str.create("digger"), dug);
+        request.addActor(Str.create("digger"), dug);
+        request.addActor(Str.create("helicopter"), carried);
+        GameServices.eventRouter.fireEvent(request);
+        int[] steps = new int[3];
+        Blackboard blackboard = new Blackboard();
+        for (int frame = 1; frame <= 16; frame++)
+        {
+            UnityEngine.Time.time += 0.5f;
+            for (int i = 0; i < 3; i++)
+            {
+                workers[i].a<ObjectLink>(ObjectLink.index).myBaseObject.Update();
+                if (steps[i] < behaviours[i].Count && behaviours[i][steps[i]].doJob(workers[i], blackboard) == NodeResult.Success)
+                {
+                    Console.WriteLine("frame " + frame + ": " + names[i] + " " + behaviours[i][steps[i]].name + " succeeded, at " + workers[i].a<ObjectTransform>(ObjectTransform.index).GetPositionVector());
+                    steps[i]++;
+                }
+            }
+        }
+    }
+
+    static Tween Move(ObjectTransform transform, string name, float x)
+    {
+        Tween tween = new PositionTween(transform).Then(1, new UnityEngine.Vector3(x, 0, 0), TweenEaseType.Linear, TweenLoopType.None);
+        tween.SetCallback(() => Console.WriteLine("  callback: " + name + " completed, x " + transform.x));
+        tween.Play();
+        return tween;
+    }
+
+    static void Tweens()
+    {
+        ObjectTransform transform = new ObjectTransform();
+        TweenManager tweens = new TweenManager();
+        Entity(transform, tweens);
+        Console.WriteLine("Tweens: walk, an unnamed one, then walk again");
+        tweens.AddTween(Str.create("walk"), Move(transform, "walk 1", 10));
+        tweens.AddTween(null, Move(transform, "unnamed", 20));
+        Tween walk = Move(transform, "walk 2", 30);
+        tweens.AddTween(Str.create("walk"), walk);
+        Console.WriteLine("found walk 2: " + (tweens.FindTween(Str.create("walk")) == walk));
+        for (int frame = 1; frame <= 3; frame++)
+        {
+            UnityEngine.Time.time += 0.4f;
+            walk.update();
+            Console.WriteLine("  frame " + frame + ": x " + transform.x);
+        }
+        tweens.AddTween(Str.create("jump"), Move(transform, "jump", 40));
+        Console.WriteLine("destroyTween jump");
+        tweens.destroyTween(Str.create("jump"));
+        tweens.AddTween(Str.create("run"), Move(transform, "run", 50));
+        Console.WriteLine("ClearTweens (no callbacks)");
+        tweens.ClearTweens();
+        Console.WriteLine("  x " + transform.x);
     }
 }

@@ -48,6 +48,11 @@ public static class GameServices
 
 	public static readonly ni.events.EventRouter eventRouter = new ni.events.EventRouter ();
 
+	static GameServices () {
+		// Work requests fired on the router enter the work queue.
+		eventRouter.addListener<ni.game.logic.workqueue.AddEntityToQueueEvent> (ni.game.logic.workqueue.UnitWorkQueue.addEntityToQueue);
+	}
+
 	/// <summary>
 	/// The channel's logger, or null when the channel is off.
 	/// </summary>

@@ -49,6 +49,10 @@ public class GameObjectContext
 		if (transform != null) {
 			transform.SetBaseObject (baseObject);
 		}
+		ObjectLink link = a<ObjectLink> (ObjectLink.index);
+		if (link != null) {
+			link.myBaseObject = baseObject;
+		}
 		return baseObject;
 	}
 }
@@ -68,7 +72,17 @@ public class BaseObject : UnityEngine.MonoBehaviour
 		return myEntity;
 	}
 
+	/// <summary>
+	/// Runs the features while the entity's ObjectLink says so, then puts the transform on this
+	/// object.
+	/// </summary>
 	public void Update () {
+		ObjectLink link = myEntity.a<ObjectLink> (ObjectLink.index);
+		if ((link != null) && link.myIsUpdate) {
+			foreach (GameFeature feature in myEntity.myFeatures.Values) {
+				feature.Update ();
+			}
+		}
 		ObjectTransform transform = myEntity.a<ObjectTransform> (ObjectTransform.index);
 		if ((transform != null) && transform.AutoUpdate) {
 			transform.ApplyTransform ();
