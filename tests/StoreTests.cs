@@ -92,6 +92,7 @@ public class StoreTests : IDisposable
         Assert.Equal(12.5, record.C("Pay"));
         Assert.Equal(new DateTime(2026, 3, 2), record.c("Hired"));
         Assert.Equal("img Ann", Text(record.b("Photo")));
+        Assert.Single(_table.Select("Name", null, SortOrder.Asc, Restriction.Equal));
         B.G empty = _table.FindFirst("Name", null);
         Assert.Equal(1, empty.B("Id"));
         Assert.Null(empty.b("Photo"));

@@ -21,30 +21,30 @@ namespace Database
         }
 
         internal tb(Table table, string name, object value, SortOrder order, Restriction restriction)
-            : this(table, Range(table, name, value, value, order))
+            : this(table, Range(table, name, false, value, value, order))
         {
         }
 
         internal tb(Table table, string name, SortOrder order)
-            : this(table, Range(table, name, null, null, order))
+            : this(table, Range(table, name, true, null, null, order))
         {
         }
 
         internal tb(Table table, string name, object from, object to, SortOrder order)
-            : this(table, Range(table, name, from, to, order))
+            : this(table, Range(table, name, false, from, to, order))
         {
         }
 
         /// <summary>
-        /// The offsets of the keys from..to of the column's index, or of every key when both are
-        /// null. A compound index found by its first column matches on its primary part alone.
+        /// The offsets of every key of the column's index, or of the keys from..to. A compound
+        /// index found by its first column matches on its primary part alone.
         /// </summary>
-        static C.G Range(Table table, string name, object from, object to, SortOrder order)
+        static C.G Range(Table table, string name, bool every, object from, object to, SortOrder order)
         {
             bool byFirstColumn;
             B.D index = table.GetIndex(name, out byFirstColumn);
             C.G result = new C.G();
-            if (from == null && to == null)
+            if (every)
             {
                 index.A(result, null, null);
             }

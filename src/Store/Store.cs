@@ -326,7 +326,8 @@ namespace B
         }
 
         /// <summary>
-        /// Appends the offsets of every key from..to, in key order; with no bounds, of every key.
+        /// Appends the offsets of every key from..to, in key order; with no bounds (null), of every
+        /// key.
         /// </summary>
         public void A(global::C.G result, Behaviours.Z from, Behaviours.Z to)
         {

@@ -137,9 +137,10 @@ public class JsonSerializer
 	}
 
 	/// <summary>
-	/// The object in the text resource at path, or null when there is none.
+	/// The object in the text resource at path, or null when there is none. The flag's meaning is
+	/// not told by its one caller, and it is not used.
 	/// </summary>
-	public static JsonSerializer createFromTextFile (ni.utils.str.Str path, bool required) {
+	public static JsonSerializer createFromTextFile (ni.utils.str.Str path, bool flag) {
 		string file = RESOURCES_FOLDER + path.String + ".txt";
 		if (!File.Exists (file)) {
 			return null;
