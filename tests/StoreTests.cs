@@ -156,6 +156,8 @@ public class StoreTests : IDisposable
         Stream photo = ((B.G)cid).b("Photo");
         cid.Flush();
         Assert.False(photo.CanRead);
+        Assert.Throws<B.M>(() => _table.LoadRecord(cid.Offset, null));
+        Assert.Throws<B.M>(() => _table.LoadRecord(cid.Offset, null));
         Assert.Equal(3, _table.IndexCount);
         Assert.Equal("Ann", Names(_table.Select("Level", 1, SortOrder.Asc, Restriction.Equal)));
         _table.Shutdown();
@@ -184,6 +186,7 @@ public class StoreTests : IDisposable
     {
         AddFour();
         ((Record)_table.FindFirst("Name", "Bob")).Flush();
+        int ann = ((Record)_table.FindFirst("Name", "Ann")).Offset;
         TextWriter console = Console.Out;
         StringWriter output = new StringWriter();
         Console.SetOut(output);
@@ -197,6 +200,9 @@ public class StoreTests : IDisposable
         }
         Assert.Contains("Ann", output.ToString());
         Assert.DoesNotContain("Bob", output.ToString());
+        C.WorkerTimeTable<string, object> fields = new C.WorkerTimeTable<string, object>();
+        _table.LoadRecord(ann, fields);
+        Assert.Equal("Ann", fields.B("Name"));
     }
 
     [Fact]
@@ -208,5 +214,7 @@ public class StoreTests : IDisposable
         Assert.Throws<B.L>(() => _table.Select("Hired", DateTime.Now, SortOrder.Asc, Restriction.Equal));
         Assert.Throws<B.i>(() => _table.DropIndex("Hired"));
         Assert.Throws<B.m>(() => _table.AddIndex("Hired", new B.Index(_table.GetColumn("Hired"))));
+        _table.DropIndex("Level#Pay");
+        Assert.Throws<B.L>(() => _table.Select("Level", 1, SortOrder.Asc, Restriction.Equal));
     }
 }

@@ -146,6 +146,6 @@ public class TransformTests
         Assert.Equal(5, ObjectTransform.NormalizeAngle(725));
         Assert.Equal(0, ObjectTransform.NormalizeAngle(360));
         Assert.Equal(330, ObjectTransform.NormalizeAngle(-30));
-        Assert.Equal(360, ObjectTransform.NormalizeAngle(-360));
+        Assert.Equal(0, ObjectTransform.NormalizeAngle(-360));
     }
 }

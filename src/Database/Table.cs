@@ -170,17 +170,20 @@ namespace Database
 
         /// <summary>
         /// Plain indexes are searched first, so a compound index with the same name is left in
-        /// place. Throws B.i when neither holds the name.
+        /// place. A plain index is detached from its column, and a compound one from its first
+        /// column's name. Throws B.i when neither holds the name.
         /// </summary>
         internal void DropIndex(string name)
         {
             if (_indexes.a(name))
             {
+                ((B.sy)_columns.B(name)).A((B.D)null);
                 _indexes.b(name);
                 return;
             }
             if (_compoundIndexes.a(name))
             {
+                _compoundIndexesByFirstColumn.b(((B.D)_compoundIndexes.B(name)).f());
                 _compoundIndexes.b(name);
                 return;
             }
@@ -459,7 +462,8 @@ namespace Database
         /// <summary>
         /// Clears every index, then rescans the file from the start. Each record's columns are read
         /// even when the record is deleted, to step past it, but only Normal records are indexed.
-        /// The end of the file arrives as EndOfStreamException, which ends the loop.
+        /// The end of the file arrives as EndOfStreamException, which ends the loop. The columns
+        /// then hold no record that LoadRecord may serve, so both offsets are reset.
         /// </summary>
         internal void RebuildIndexes()
         {
@@ -472,6 +476,8 @@ namespace Database
                 ((B.D)entry.Value).e();
             }
             _reader.BaseStream.Seek(0L, SeekOrigin.Begin);
+            _currentOffset = -1;
+            _lastCommitted = -1;
             _tblStructure.A();
             _tblStructure.a();
             try
@@ -534,6 +540,8 @@ namespace Database
                     _reader.BaseStream.Seek(offset, SeekOrigin.Begin);
                     if ((RecordType)_reader.ReadByte() == RecordType.Deleted)
                     {
+                        // The columns do not hold it, so a second request reads the file again.
+                        _currentOffset = -1;
                         throw new B.M("Record was deleted already");
                     }
                     foreach (C.WorkerTimeTable<string, object>.ux entry in _columns)
@@ -557,12 +565,14 @@ namespace Database
 
         /// <summary>
         /// Dumps the table to the console. Deleted records are read to step past them but are not
-        /// printed.
+        /// printed. Like RebuildIndexes, it resets both offsets, as it overwrites the columns.
         /// </summary>
         public void PrintTable()
         {
             Console.WriteLine("Table = " + TableName);
             _reader.BaseStream.Seek(0L, SeekOrigin.Begin);
+            _currentOffset = -1;
+            _lastCommitted = -1;
             try
             {
                 foreach (C.WorkerTimeTable<string, object>.ux entry in _columns)
@@ -579,7 +589,7 @@ namespace Database
                         column.A(_reader);
                         if (recordType == RecordType.Normal)
                         {
-                            Console.Write(column.B().ToString() + "\t\t");
+                            Console.Write(column.B()?.ToString() + "\t\t");
                         }
                     }
                     if (recordType == RecordType.Normal)
@@ -727,6 +737,7 @@ namespace Database
                 int secondCount = second.Count;
                 if (secondCount == 0)
                 {
+                    second.Dispose();
                     first.Dispose();
                     first = null;
                     return new tb(this, _emptyArrayList);
@@ -772,13 +783,14 @@ namespace Database
             if (record.Offset != _writer.BaseStream.Position)
             {
                 _writer.BaseStream.Seek(record.Offset, SeekOrigin.Begin);
-                // _currentOffset is set to the record's start, but the write leaves the position
-                // one byte further on. The mismatch makes the next Commit seek to the end. For
-                // example, a record at 100 leaves the position at 101.
-                _currentOffset = (int)_writer.BaseStream.Position;
+                // The write leaves the position inside the file, where -1 never matches it, so
+                // the next Commit seeks to the end and the next LoadRecord reads the file.
+                _currentOffset = -1;
             }
             _writer.Write((byte)RecordType.Deleted);
             _writer.Flush();
+            // The columns may hold the deleted record, which must not be served again.
+            _lastCommitted = -1;
             foreach (C.WorkerTimeTable<string, object>.ux entry in _indexes)
             {
                 B.D index = (B.D)entry.Value;
@@ -866,6 +878,7 @@ namespace Database
                 {
                     first.Dispose();
                 }
+                global::b.S.a(this);
                 throw;
             }
         }

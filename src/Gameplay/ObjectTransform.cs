@@ -380,13 +380,13 @@ public class ObjectTransform : GameFeature
 	}
 
 	/// <summary>
-	/// Maps to [0, 360). Example: 725 gives 5; -30 gives 330. Note -360 gives 360.
+	/// Maps to [0, 360). Example: 725 gives 5; -30 gives 330; -360 gives 0.
 	/// </summary>
 	public static float NormalizeAngle (float angle) {
 		if (angle >= 360) {
 			angle -= (int)(angle / 360) * 360;
 		} else if (angle < 0) {
-			angle = 360 - NormalizeAngle (-angle);
+			angle = NormalizeAngle (360 - NormalizeAngle (-angle));
 		}
 		return angle;
 	}
