@@ -109,12 +109,12 @@ static class Example
         store.AddLink(farm, employs, ann);
         tq[] lists =
         {
-            new Resources.LinkedResourceList2(ann, -1, knows, true, false, store.LinkedIds(ann, knows, false)),
-            new Resources.LinkedResourceList2(ann, person, knows, true, false, store.LinkedIds(ann, knows, false)),
-            new Resources.LinkedResourceList2(ann, -1, employs, true, false, store.LinkedIds(ann, employs, false)),
+            new Resources.LinkedResourceList(ann, -1, knows, true, false, store.LinkedIds(ann, knows, false)),
+            new Resources.LinkedResourceList(ann, person, knows, true, false, store.LinkedIds(ann, knows, false)),
+            new Resources.LinkedResourceList(ann, -1, employs, true, false, store.LinkedIds(ann, employs, false)),
             null,
         };
-        lists[3] = new Resources.IntersectResourceList2(lists[0], lists[2]);
+        lists[3] = new Resources.IntersectResourceList(lists[0], lists[2]);
         Console.WriteLine("Lists of Ann (" + ann.A() + "), Bob (" + bob.A() + "), Cid (" + cid.A() + "), Farm (" + farm.A() + "):");
         Array.ForEach(lists, Print);
         store.AddLink(cid, knows, ann);

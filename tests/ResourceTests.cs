@@ -21,9 +21,9 @@ public class ResourceTests
         _farm = _store.NewResource(2);
     }
 
-    LinkedResourceList2 Linked(tl resource, int resType, int propType, bool checkDirect)
+    LinkedResourceList Linked(tl resource, int resType, int propType, bool checkDirect)
     {
-        return new LinkedResourceList2(resource, resType, propType, true, checkDirect, _store.LinkedIds(resource, propType, checkDirect));
+        return new LinkedResourceList(resource, resType, propType, true, checkDirect, _store.LinkedIds(resource, propType, checkDirect));
     }
 
     static tq Plain(params int[] ids)
@@ -37,8 +37,8 @@ public class ResourceTests
     public void LinkedListFollowsLinksOfItsTypeAndFilter()
     {
         _store.AddLink(_ann, _knows, _bob);
-        LinkedResourceList2 known = Linked(_ann, -1, _knows, false);
-        LinkedResourceList2 knownBuildings = Linked(_ann, 2, _knows, false);
+        LinkedResourceList known = Linked(_ann, -1, _knows, false);
+        LinkedResourceList knownBuildings = Linked(_ann, 2, _knows, false);
         Assert.Equal(new[] { _bob.A() }, known.F());
         _store.AddLink(_farm, _knows, _ann);
         _store.AddLink(_ann, _employs, _bob);
@@ -58,8 +58,8 @@ public class ResourceTests
     public void ReverseEndOfADirectedLinkCountsUnlessCheckDirect()
     {
         _store.AddLink(_farm, _employs, _ann);
-        LinkedResourceList2 employers = Linked(_ann, -1, _employs, false);
-        LinkedResourceList2 employed = Linked(_ann, -1, _employs, true);
+        LinkedResourceList employers = Linked(_ann, -1, _employs, false);
+        LinkedResourceList employed = Linked(_ann, -1, _employs, true);
         Assert.Equal(new[] { _farm.A() }, employers.F());
         Assert.Empty(employed.F());
         _store.AddLink(_ann, _employs, _bob);
@@ -75,9 +75,9 @@ public class ResourceTests
         _store.AddLink(_ann, _knows, _bob);
         _store.AddLink(_ann, _knows, _farm);
         _store.AddLink(_farm, _employs, _ann);
-        LinkedResourceList2 known = Linked(_ann, -1, _knows, false);
-        LinkedResourceList2 employers = Linked(_ann, -1, _employs, false);
-        IntersectResourceList2 both = new IntersectResourceList2(known, employers);
+        LinkedResourceList known = Linked(_ann, -1, _knows, false);
+        LinkedResourceList employers = Linked(_ann, -1, _employs, false);
+        IntersectResourceList both = new IntersectResourceList(known, employers);
         Assert.Equal(new[] { _farm.A() }, both.F());
         Assert.Equal(-1, both.FindIndex(_bob));
         _store.AddLink(_ann, _knows, cid);
@@ -100,7 +100,7 @@ public class ResourceTests
     {
         tq first = Plain(5, 3, 1);
         tq second = Plain(1, 5, 7);
-        IntersectResourceList2 both = new IntersectResourceList2(first, second);
+        IntersectResourceList both = new IntersectResourceList(first, second);
         Assert.Equal(new[] { 1, 5 }, both.F());
         Assert.Equal(new[] { 5, 3, 1 }, first.F());
         first.B(new tl(7, 1));

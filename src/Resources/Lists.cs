@@ -170,10 +170,10 @@ namespace Database
 
         public virtual void Dispose()
         {
-            Dispose2(true);
+            Dispose(true);
         }
 
-        public virtual void Dispose2(bool finalizing)
+        public virtual void Dispose(bool disposing)
         {
         }
 

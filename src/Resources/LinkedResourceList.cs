@@ -7,7 +7,7 @@ namespace Resources
     /// Resources linked to the base resource through one property type, optionally limited to one
     /// resource type, where -1 means any type.
     /// </summary>
-    class LinkedResourceList2 : tq
+    class LinkedResourceList : tq
     {
         tf _store;
         int _baseResourceID;
@@ -16,7 +16,7 @@ namespace Resources
         int _propType;
         int _reversePropType;
 
-        internal LinkedResourceList2(tl baseRes, int resType, int propType, bool ascending, bool checkDirect, C.G initList)
+        internal LinkedResourceList(tl baseRes, int resType, int propType, bool ascending, bool checkDirect, C.G initList)
             : base(ascending)
         {
             _baseResourceID = baseRes.A();

@@ -8,10 +8,10 @@ namespace Resources
     /// A live intersection of its source lists. It is built once, then kept current through the
     /// sources' add and remove events.
     /// </summary>
-    class IntersectResourceList2 : tq
+    class IntersectResourceList : tq
     {
         tq[] _sourceLists;
-        internal IntersectResourceList2(tq x, tq y) : base(x.f() || y.f())
+        internal IntersectResourceList(tq x, tq y) : base(x.f() || y.f())
         {
             _sourceLists = new tq[] { x, y };
             using (new global::b.s(x, y))
@@ -36,18 +36,18 @@ namespace Resources
         }
 
         /// <summary>
-        /// Sources are disposed only when finalizing is true.
+        /// Sources are disposed only when disposing is true.
         /// </summary>
-        public override void Dispose2(bool finalizing)
+        public override void Dispose(bool disposing)
         {
-            if (finalizing)
+            if (disposing)
             {
                 foreach (tq l in _sourceLists)
                 {
                     ((IDisposable)l).Dispose();
                 }
             }
-            base.Dispose2(finalizing);
+            base.Dispose(disposing);
         }
 
         /// <summary>
