@@ -79,7 +79,7 @@ static class Example
         bob.SetField("Level", 3);
         bob.CommitChanges();
         Print("Bob updated to level 3", table.Select("Name", "Bob", SortOrder.Asc, Restriction.Equal));
-        ((Record)table.FindFirst("Name", "Cid")).Flush();
+        ((Record)table.FindFirst("Name", "Cid")).Delete();
         Print("Cid deleted, ordered by Name", table.SelectOrdered("Name", SortOrder.Asc));
         table.Shutdown();
         table = OpenTable(database);

@@ -154,7 +154,7 @@ public class StoreTests : IDisposable
         AddFour();
         Record cid = (Record)_table.FindFirst("Name", "Cid");
         Stream photo = ((B.G)cid).b("Photo");
-        cid.Flush();
+        cid.Delete();
         Assert.False(photo.CanRead);
         Assert.Throws<B.M>(() => _table.LoadRecord(cid.Offset, null));
         Assert.Throws<B.M>(() => _table.LoadRecord(cid.Offset, null));
@@ -185,7 +185,7 @@ public class StoreTests : IDisposable
     public void PrintTableShowsLiveRecordsOnly()
     {
         AddFour();
-        ((Record)_table.FindFirst("Name", "Bob")).Flush();
+        ((Record)_table.FindFirst("Name", "Bob")).Delete();
         int ann = ((Record)_table.FindFirst("Name", "Ann")).Offset;
         TextWriter console = Console.Out;
         StringWriter output = new StringWriter();

@@ -10,7 +10,7 @@ namespace Database
     class Record : B.G
     {
         Table _table;
-        int _offsets;
+        int _offset;
 
         C.WorkerTimeTable<string, object> _fields;
 
@@ -24,14 +24,14 @@ namespace Database
         internal Record(Table table, int offset)
         {
             _table = table;
-            _offsets = offset;
+            _offset = offset;
             _fields = new C.WorkerTimeTable<string,object>();
-            _table.LoadRecord(_offsets, _fields);
+            _table.LoadRecord(_offset, _fields);
         }
         /// <summary>
         /// Calls A on every B.C field value, then marks the record deleted in the table.
         /// </summary>
-        public void Flush()
+        public void Delete()
         {
             foreach (object x in _fields)
             {
@@ -84,10 +84,10 @@ namespace Database
         {
             if (_bChanged)
             {
-                // Cleared before Flush so that GetField reads the old values, which DeleteRecord
+                // Cleared before Delete so that GetField reads the old values, which DeleteRecord
                 // needs to find the existing index entries.
                 _bChanged = false;
-                Flush();
+                Delete();
                 // The changed values are written as a new record at the end of the file, and the
                 // object then points at that offset.
                 _table.ClearColumns();
@@ -96,9 +96,9 @@ namespace Database
                     _table.SetValue(field.Key, field.Value);
                 }
                 _table.Commit();
-                _offsets = _table.GetLastCommittedOffset();
+                _offset = _table.GetLastCommittedOffset();
                 _fields = new C.WorkerTimeTable<string,object>();
-                _table.LoadRecord(_offsets, _fields);
+                _table.LoadRecord(_offset, _fields);
                 _changedFields = null;
             }
         }
@@ -136,7 +136,7 @@ namespace Database
         {
             get
             {
-                return _offsets;
+                return _offset;
             }
         }
     }
