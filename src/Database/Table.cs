@@ -333,7 +333,7 @@ namespace Database
             _columns.A(column.C(), column);
             if (column.b() == ColumnType.BLOB)
             {
-                _BLOBcolumns.A(column.C(), (Behaviours.u)(object)column);
+                _BLOBcolumns.A(column.C(), (Behaviours.u)column);
             }
         }
 
@@ -380,7 +380,7 @@ namespace Database
                 object primaryValue = primaryColumn.B();
                 object secondaryValue = secondaryColumn.B();
                 B.O key = new B.O(primaryColumn.a().A(primaryValue), secondaryColumn.a().A(secondaryValue));
-                index.A((object)key, _currentOffset);
+                index.A(key, _currentOffset);
             }
             // Leaves _currentOffset at the end of the file, matching the position, so the next
             // Commit appends without seeking.
@@ -400,7 +400,7 @@ namespace Database
                 B.sy field = (B.sy)column;
                 if (column is Behaviours.u)
                 {
-                    field.A((object)new B.C(this, (Stream)value));
+                    field.A(new B.C(this, (Stream)value));
                     return;
                 }
                 field.A(value);
@@ -506,7 +506,7 @@ namespace Database
                             object primaryValue = ((B.sy)_columns.B(index.f())).B();
                             object secondaryValue = ((B.sy)_columns.B(index.G())).B();
                             B.O key = new B.O(index.c().A(primaryValue), index.D().A(secondaryValue));
-                            index.A((object)key, offset);
+                            index.A(key, offset);
                         }
                     }
                 }
@@ -616,7 +616,7 @@ namespace Database
             }
             if (_idColumn != null)
             {
-                _idColumn.A((object)_tblStructure.a());
+                _idColumn.A(_tblStructure.a());
             }
         }
 
@@ -631,7 +631,7 @@ namespace Database
             try
             {
                 result = Select(name, value, SortOrder.Asc, Restriction.Equal);
-                if (((ICollection)result).Count > 0)
+                if (result.Count > 0)
                 {
                     record = result.A(0);
                 }
@@ -640,7 +640,7 @@ namespace Database
             {
                 if (result != null)
                 {
-                    ((IDisposable)result).Dispose();
+                    result.Dispose();
                 }
             }
             return record;
@@ -764,8 +764,7 @@ namespace Database
         public B.f SelectIds(ArrayList ids)
         {
             global::b.S.A(this);
-            C.G list = new C.G((ICollection)ids);
-            return new tb(this, list);
+            return new tb(this, new C.G(ids));
         }
 
         /// <summary>

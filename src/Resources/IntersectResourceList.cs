@@ -30,8 +30,8 @@ namespace Resources
             }
             foreach (tq source in _sourceLists)
             {
-                ((global::B.S)source).A(new global::B.w(SourceAdded));
-                ((global::B.S)source).B(new global::B.w(SourceRemoved));
+                source.A(new global::B.w(SourceAdded));
+                source.B(new global::B.w(SourceRemoved));
             }
         }
 
@@ -44,7 +44,7 @@ namespace Resources
             {
                 foreach (tq l in _sourceLists)
                 {
-                    ((IDisposable)l).Dispose();
+                    l.Dispose();
                 }
             }
             base.Dispose(disposing);

@@ -1,5 +1,4 @@
 using Database;
-using System.Collections;
 
 namespace Resources
 {
@@ -46,7 +45,7 @@ namespace Resources
             {
                 if (_resTypeID == -1)
                 {
-                    base.A((ICollection)initList);
+                    base.A(initList);
                 }
                 else
                 {
